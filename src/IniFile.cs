@@ -32,9 +32,8 @@ namespace LOTO6
 			}
 			else
 			{
-				// A bare file name gives an empty directory name, which Directory.Exists reports
-				// as absent, so CreateDirectory would then throw.
-				if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+				// A bare file name gives an empty directory name: the file goes into the current folder.
+				if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
 				{
 					Directory.CreateDirectory(Path.GetDirectoryName(fileName));
 				}

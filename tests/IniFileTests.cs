@@ -182,6 +182,26 @@ namespace LOTO6
 		}
 		
 		[Fact]
+		public void NewBareNamedFileIsSavedInTheCurrentFolder()
+		{
+			string before = Directory.GetCurrentDirectory();
+			Directory.CreateDirectory(folder);
+			Directory.SetCurrentDirectory(folder);
+			try
+			{
+				IniFile iniFile = new IniFile("bare.ini");
+				iniFile.SetCurrentSection("A");
+				iniFile.SetString("k", "v");
+				iniFile.SaveToFile();
+			}
+			finally
+			{
+				Directory.SetCurrentDirectory(before);
+			}
+			Assert.Equal(new[] { "[A]", "k=v", "" }, File.ReadAllLines(Path.Combine(folder, "bare.ini")));
+		}
+		
+		[Fact]
 		public void SectionEndsAtTheNextLineStartingWithBracket()
 		{
 			IniFile iniFile = Open("A", "[A]", "x=1", "[B]", "y=2");
