@@ -212,7 +212,7 @@ namespace LOTO6
 						if (indexOfCommentStart > 0)
 							text = text.Substring(0, indexOfCommentStart);
 						
-						if (text.IndexOf(key) == 0)
+						if (text.IndexOf(key) == 0 && (text.Length == key.Length || text[key.Length] == '=' || char.IsWhiteSpace(text[key.Length])))
 						{
 							Match m = reValue.Match(text);
 							if (m.Success)
@@ -220,9 +220,9 @@ namespace LOTO6
 								value = m.Groups["value"].Value;
 								value = value.Trim();
 							}
-							// The first line starting with the key ends the search even if it has
-							// no "=value"; value then keeps its prior content, which is how
-							// callers supply defaults.
+							// The first line of the key (the key followed by '=', white space or the
+							// end of the line) ends the search even if it has no "=value"; value then
+							// keeps its prior content, which is how callers supply defaults.
 							break;
 						}
 					}

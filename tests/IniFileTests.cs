@@ -174,6 +174,19 @@ namespace LOTO6
 		}
 		
 		[Fact]
+		public void KeyDoesNotFindALongerKeyStartingWithIt()
+		{
+			IniFile iniFile = Open("A", "[A]", "");
+			iniFile.SetString("Data10", "ten");
+			iniFile.SetString("Data1", "one");
+			Assert.Equal("ten", iniFile.GetString("Data10", "none"));
+			Assert.Equal("one", iniFile.GetString("Data1", "none"));
+			iniFile.DeleteKey("Data1");
+			Assert.False(iniFile.KeyExists("Data1"));
+			Assert.Equal(new List<string> { "Data10=ten", "" }, iniFile.GetSectionLines());
+		}
+		
+		[Fact]
 		public void NewKeyGoesBeforeTheBlankLinesClosingItsSection()
 		{
 			IniFile iniFile = Open("A", "[A]", "x=1", "", "", "[B]");
