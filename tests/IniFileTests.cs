@@ -1,4 +1,4 @@
-// IniFileTests.cs: one test for each job of IniFile, on real files in a fresh temporary folder, then the rules the jobs rest on.
+// IniFileTests.cs: tests of IniFile on real files in a fresh temporary folder: first what it does, then the rules it rests on.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -135,7 +135,7 @@ namespace LOTO6
 			Assert.Equal("d", iniFile.GetString("x", "d"));
 		}
 		
-		// The rules the jobs rest on.
+		// The rules that reading and writing rest on.
 		
 		[Fact]
 		public void CommentLinesAreSkippedAndLaterCommentsCutOff()
