@@ -33,9 +33,10 @@ namespace LOTO6
 			else
 			{
 				// A bare file name gives an empty directory name: the file goes into the current folder.
-				if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
+				string directoryName = Path.GetDirectoryName(fileName);
+				if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
 				{
-					Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+					Directory.CreateDirectory(directoryName);
 				}
 				lines = new List<string>();
 			}
